@@ -774,8 +774,6 @@ namespace Modules.RemModule.ViewModels.RemCommon
 
 namespace Modules.RemModule.ViewModels.ReXr
 {
-	using Modules.RemModule.ViewModels.RemCommon;
-
 	/// <summary>The REM module's real-ear unaided/occluded test (plain here), shown as REUR, REUG, REOR and REOG.</summary>
 	public class ReXrTestViewModel : BaseRemTargetTestViewModel
 	{
@@ -814,8 +812,6 @@ namespace Modules.RemModule.ViewModels.ReXr
 
 namespace Modules.RemModule.ViewModels.OE
 {
-	using Modules.RemModule.ViewModels.RemCommon;
-
 	/// <summary>The REM module's occlusion effect test (plain here).</summary>
 	public class OETestViewModel : BaseRemTestViewModel
 	{
@@ -828,8 +824,6 @@ namespace Modules.RemModule.ViewModels.OE
 
 namespace Modules.RemModule.ViewModels.Mpo
 {
-	using Modules.RemModule.ViewModels.RemCommon;
-
 	/// <summary>The REM module's maximum power output test (plain here).</summary>
 	public class MpoTestViewModel : BaseRemTestViewModel
 	{
